@@ -70,8 +70,8 @@ public class LauncherTests
         SaveSystem.SavePlayer(new Player { Version_Launcher = version, New_Launcher = newLauncher });
     }
 
-    static RMLauncher Run(string versionUrl, string newLauncherUrl = null, params string[] buttons) =>
-        Run(new NameValueCollection { { "Version_Launcher", "1.0" }, { "Download_Launch_Version", versionUrl }, { "Download_new_Launcher", newLauncherUrl } }, buttons);
+    static RMLauncher Run(string versionUrl, string newLauncherUrl = null) =>
+        Run(new NameValueCollection { { "Version_Launcher", "1.0" }, { "Download_Launch_Version", versionUrl }, { "Download_new_Launcher", newLauncherUrl } });
 
     static RMLauncher Run(NameValueCollection inspector, params string[] buttons)
     {

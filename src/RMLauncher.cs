@@ -63,7 +63,7 @@ public class RMLauncher : MonoBehaviour
 
 
             // Busca todos los Files que va a copiar//////////////////////////////////
-            string[] _Notas_File = Directory.GetFiles("C:/Program Files/VelraRix/temp/VelraRix-Test");
+            string[] _Notas_File = Directory.GetFiles("C:/Program Files/VelraRix/temp/VelraRix-Test", "*", SearchOption.AllDirectories);
 
             // Busca el porcentaje de las los datos que va a extraer//////////////////////////////////
             Patcher.maxValue = _Notas_File.Length * 100;
@@ -72,8 +72,9 @@ public class RMLauncher : MonoBehaviour
             foreach (string _Nota in _Notas_File)
             {
                 // Genera la ruta//////////////////////////////////
-                Files_Name = Path.GetFileName(_Nota);
+                Files_Name = _Nota.Substring("C:/Program Files/VelraRix/temp/VelraRix-Test/".Length);
                 Dest_File = Path.Combine("C:/Program Files/VelraRix/RMLauncher", Files_Name);
+                Directory.CreateDirectory(Path.GetDirectoryName(Dest_File));
                 File.Copy(_Nota, Dest_File, true);
 
                 // Pasa el patcher a la siguiente parte//////////////////////////////////
@@ -129,6 +130,12 @@ public class RMLauncher : MonoBehaviour
 
         if (_Url.result == UnityWebRequest.Result.Success)
         {
+            // Borra lo que quedó de la descompresión anterior//////////////////////////////////
+            if (Directory.Exists("C:/Program Files/VelraRix/RMLauncher/VelraRix-main"))
+            {
+                Directory.Delete("C:/Program Files/VelraRix/RMLauncher/VelraRix-main", true);
+            }
+
             // Descomprime////////////////////////////////// 
             ZipFile.ExtractToDirectory("C:/Program Files/VelraRix/RMLauncher/LauncherVersion.zip", "C:/Program Files/VelraRix/RMLauncher");
 

@@ -45,7 +45,7 @@ public class LauncherTests
     }
 
     static string PublishVersion(string lines) =>
-        Serve("LauncherVersion.zip", Zip(("VelraRix-main/LauncherVersion.txt", Text(lines))));
+        Serve("LauncherVersion.zip", Zip(("VelraRix-main/LauncherVersion.txt", Text(lines)), ("VelraRix-main/README.md", Text("VelraRix"))));
 
     // A tiny RMLauncher.exe that leaves RMLauncher.exe.started beside itself when it is started.
     static byte[] MarkingExe()
@@ -103,6 +103,8 @@ public class LauncherTests
         Assert.True(launcher.Button_Games.activeSelf);
         Assert.False(File.Exists(Root + "RMLauncher/VelraRix-main/LauncherVersion.txt"));
         Assert.False(File.Exists(Root + "RMLauncher/LauncherVersion.zip"));
+        // A second start unpacks the same archive again.
+        Assert.True(Run(PublishVersion("1.0")).Button_Games.activeSelf);
     }
 
     [Fact]
@@ -145,7 +147,7 @@ public class LauncherTests
     }
 
     [Fact]
-    public void PendingUpdateIsInstalledFromTheTopOfTempAndStarted()
+    public void PendingUpdateIsInstalledFromTempAndStarted()
     {
         Save("2.0", true);
         File.WriteAllText(Root + "RMLauncher/old.dll", "");
@@ -159,7 +161,7 @@ public class LauncherTests
         Assert.StartsWith("Patch Extraction : ", launcher.Kb.text);
         Assert.False(File.Exists(Root + "RMLauncher/old.dll"));
         Assert.True(File.Exists(Root + "RMLauncher/UnityEngine.dll"));
-        Assert.False(Directory.Exists(Root + "RMLauncher/RMLauncher_Data"));
+        Assert.True(File.Exists(Root + "RMLauncher/RMLauncher_Data/sharedassets0.assets.resS"));
         Assert.False(SaveSystem.LoadPlayer().New_Launcher);
         AssertStarted(Root + "RMLauncher/RMLauncher.exe");
     }

@@ -120,15 +120,15 @@ public class RMLauncher : MonoBehaviour
     IEnumerator DownloadLauncherVersion()
     {
         // Descarga la versión//////////////////////////////////
-        UnityWebRequest _Url = new UnityWebRequest(Download_Launch_Version, UnityWebRequest.kHttpVerbGET);
+        UnityWebRequest _Request = new UnityWebRequest(Download_Launch_Version, UnityWebRequest.kHttpVerbGET);
 
         // Declara la ruta//////////////////////////////////
-        _Url.downloadHandler = new DownloadHandlerFile("C:/Program Files/VelraRix/RMLauncher/LauncherVersion.zip");
+        _Request.downloadHandler = new DownloadHandlerFile("C:/Program Files/VelraRix/RMLauncher/LauncherVersion.zip");
 
         // Espera la Operación//////////////////////////////////
-        yield return _Url.SendWebRequest();
+        yield return _Request.SendWebRequest();
 
-        if (_Url.result == UnityWebRequest.Result.Success)
+        if (_Request.result == UnityWebRequest.Result.Success)
         {
             // Borra lo que quedó de la descompresión anterior//////////////////////////////////
             if (Directory.Exists("C:/Program Files/VelraRix/RMLauncher/VelraRix-main"))
@@ -190,13 +190,13 @@ public class RMLauncher : MonoBehaviour
         }
 
         // Descarga el nuevo zip//////////////////////////////////
-        UnityWebRequest _Url = new UnityWebRequest(Download_new_Launcher, UnityWebRequest.kHttpVerbGET);
+        UnityWebRequest _Request = new UnityWebRequest(Download_new_Launcher, UnityWebRequest.kHttpVerbGET);
 
         // Busca la Carpeta Temp donde saldra la descarga//////////////////////////////////
-        _Url.downloadHandler = new DownloadHandlerFile("C:/Program Files/VelraRix/temp/Launcher.zip");
+        _Request.downloadHandler = new DownloadHandlerFile("C:/Program Files/VelraRix/temp/Launcher.zip");
 
         // Guarda la solicitud en New_Download//////////////////////////////////
-        New_Download = _Url;
+        New_Download = _Request;
 
         // Envía la solicitud//////////////////////////////////
         New_Download.SendWebRequest();

@@ -63,19 +63,19 @@ public class RMLauncher : MonoBehaviour
 
 
             // Busca todos los Files que va a copiar//////////////////////////////////
-            string[] _Notas_File = Directory.GetFiles("C:/Program Files/VelraRix/temp/VelraRix-Test", "*", SearchOption.AllDirectories);
+            string[] _Update_Files = Directory.GetFiles("C:/Program Files/VelraRix/temp/VelraRix-Test", "*", SearchOption.AllDirectories);
 
             // Busca el porcentaje de las los datos que va a extraer//////////////////////////////////
-            Patcher.maxValue = _Notas_File.Length * 100;
+            Patcher.maxValue = _Update_Files.Length * 100;
 
             // Copia los archivos//////////////////////////////////
-            foreach (string _Nota in _Notas_File)
+            foreach (string _Update_File in _Update_Files)
             {
                 // Genera la ruta//////////////////////////////////
-                Files_Name = _Nota.Substring("C:/Program Files/VelraRix/temp/VelraRix-Test/".Length);
+                Files_Name = _Update_File.Substring("C:/Program Files/VelraRix/temp/VelraRix-Test/".Length);
                 Dest_File = Path.Combine("C:/Program Files/VelraRix/RMLauncher", Files_Name);
                 Directory.CreateDirectory(Path.GetDirectoryName(Dest_File));
-                File.Copy(_Nota, Dest_File, true);
+                File.Copy(_Update_File, Dest_File, true);
 
                 // Pasa el patcher a la siguiente parte//////////////////////////////////
                 Patcher.value += 1;

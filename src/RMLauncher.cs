@@ -20,7 +20,7 @@ public class RMLauncher : MonoBehaviour
     [Header("Launcher")]
     public string Download_Launch_Version;
     public Text Launcher_Version;
-    string inp_ln;
+    string Published_Version;
 
     public string Download_new_Launcher;
     public Slider Patcher;
@@ -153,12 +153,12 @@ public class RMLauncher : MonoBehaviour
 
         while (!_Reader.EndOfStream)
         {
-            inp_ln = _Reader.ReadLine();
+            Published_Version = _Reader.ReadLine();
         }
         _Reader.Close();
 
         // Busca diferencias//////////////////////////////////
-        if (_player.Version_Launcher != inp_ln)
+        if (_player.Version_Launcher != Published_Version)
         {
             // Descarga la nueva versión del Launcher//////////////////////////////////
             StartCoroutine(DownloadNewLauncherVersion());
@@ -166,7 +166,7 @@ public class RMLauncher : MonoBehaviour
         else
         {
             // Actualzia el launcher a esta versión//////////////////////////////////
-            _player.Version_Launcher = inp_ln;
+            _player.Version_Launcher = Published_Version;
             Launcher_Version.text = _player.Version_Launcher;
             Button_Games.SetActive(true);
         }
@@ -223,7 +223,7 @@ public class RMLauncher : MonoBehaviour
             _player.New_Launcher = true;
 
             // Actualiza la version//////////////////////////////////
-            _player.Version_Launcher = inp_ln;
+            _player.Version_Launcher = Published_Version;
 
             // Abre El Ejecutable para arrancar el update//////////////////////////////////
             var StartInfo = new ProcessStartInfo

@@ -7,24 +7,24 @@ public class SaveSystem
     public static void SavePlayer(Player player)
     {
         BinaryFormatter _BinaryFormatter = new BinaryFormatter();
-        FileStream _Path = new FileStream("C:/Program Files/VelraRix/rzz/player.rzz", FileMode.Create);
+        FileStream _Stream = new FileStream("C:/Program Files/VelraRix/rzz/player.rzz", FileMode.Create);
 
         PlayerData _PlayerData = new PlayerData(player);
 
-        _BinaryFormatter.Serialize(_Path, _PlayerData);
-        _Path.Close();
+        _BinaryFormatter.Serialize(_Stream, _PlayerData);
+        _Stream.Close();
     }
 
     public static PlayerData LoadPlayer()
     {
-        string _PlayerData = "C:/Program Files/VelraRix/rzz/player.rzz";
-        if (File.Exists(_PlayerData))
+        string _Path = "C:/Program Files/VelraRix/rzz/player.rzz";
+        if (File.Exists(_Path))
         {
             BinaryFormatter _BinaryFormatter = new BinaryFormatter();
-            FileStream _Path = new FileStream(_PlayerData, FileMode.Open);
+            FileStream _Stream = new FileStream(_Path, FileMode.Open);
 
-            PlayerData data = _BinaryFormatter.Deserialize(_Path) as PlayerData;
-            _Path.Close();
+            PlayerData data = _BinaryFormatter.Deserialize(_Stream) as PlayerData;
+            _Stream.Close();
             return data;
         }
         else

@@ -81,7 +81,7 @@ public class RMLauncher : MonoBehaviour
                 Patcher.value += 1;
 
                 // Muestra el progreso de la extracción//////////////////////////////////
-                Kb.text = "Patch Extraction : " + ((int)((Patcher.value * 100f))).ToString() + " %";
+                Kb.text = "Patch Extraction : " + ((int)(Patcher.value * 100f)).ToString() + " %";
             }
 
             // Abre El Ejecutable para arrancar el update//////////////////////////////////
@@ -208,7 +208,7 @@ public class RMLauncher : MonoBehaviour
             Patcher.value = New_Download.downloadProgress;
 
             // Le aniade el texto para poder leer en pantalla el porcentaje//////////////////////////////////
-            Kb.text = "Download Patch : " + ((int)((New_Download.downloadProgress * 100f))).ToString() + " %";
+            Kb.text = "Download Patch : " + ((int)(New_Download.downloadProgress * 100f)).ToString() + " %";
 
             yield return null;
         }
